@@ -110,9 +110,9 @@ namespace com.selsatix.train
             WaitForSeconds splashInterval = new WaitForSeconds(1f);
             yield return UnZip();
             var scene = SceneManager.LoadSceneAsync((UserPrefs.HasUser()
-                ? SceneType.Home
+                ? SceneType.Main
                 : UserPrefs.IsVisitor
-                    ? SceneType.Home
+                    ? SceneType.Main
                     : SceneType.Login).ToString());
             scene.allowSceneActivation = false;
             yield return addDeviceCode;
@@ -175,7 +175,7 @@ namespace com.selsatix.train
 
         private static IEnumerator UnzipFile(string srcFile, string dstDir, Action<string> callback)
         {
-            if (HttpUtils.Mode != HttpMode.Release)
+            if (HttpUtils.Mode != 0)
                 Debug.Log("解压：" + srcFile);
 
             if (Directory.Exists(dstDir))

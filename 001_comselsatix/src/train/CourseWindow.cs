@@ -64,7 +64,7 @@ namespace com.selsatix.train
 
                 if (!err.IsEmpty())
                 {
-                    Public.Instance.ShowWindow("学习历程", "无法获学习历程：" + err, onClick: null, info: "确  定");
+                    Public.Instance.ShowWindow("学习历程", "无法获学习历程：" + err, null, false, null, "确  定");
                     return;
                 }
 

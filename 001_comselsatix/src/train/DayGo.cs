@@ -74,7 +74,7 @@ namespace com.selsatix.train {
             // sortNo wins when positive; otherwise num is shown, e.g. sortNo 0 and num 7 shows
             // lesson 7.
             _txtNum.text = _dayInfo.sortNo > 0 ? $"第{_dayInfo.sortNo}节" : $"第{_dayInfo.num}节";
-            if (HttpUtils.Mode != HttpUtils.EnvMode.Product) {
+            if (HttpUtils.Mode != 0) {
                 _txtNum.text += "\t" + _classId.ToUpper();
             }
             _txtName.text = $"{_dayInfo.className} — <color=#1AA0FD>{_dayInfo.description}</color>";
@@ -133,7 +133,7 @@ namespace com.selsatix.train {
                 return;
             }
             // 没购买
-            if (_dayInfo.isPay != 1) {
+            if (_dayInfo.isPay != 1 && (_dayInfo.classType == "GT" || !_dayInfo.free)) {
                 // 国体，游客版标记未购买
                 if (_dayInfo.classType == "GT") {
                     _dayInfo.state = 0;
@@ -313,7 +313,7 @@ namespace com.selsatix.train {
             DBUtil.Instance.ClassId = classId;
             if (_startConfig == null) {
                 _startConfig = new StartConfig {
-                    isDebug = HttpUtils.Mode != HttpUtils.EnvMode.Product,
+                    isDebug = HttpUtils.Mode != 0,
                     isMX20 = false,
                     isFromU3d = true,
                     pathRoot = DownloadManager.LessonPath,

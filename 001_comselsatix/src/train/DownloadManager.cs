@@ -79,7 +79,7 @@ namespace com.selsatix.train
 
         #region 下载图片
 
-        public void ShowRawImage(RawImage rawImage, string imgUrl, Action<bool> callBack = null, bool isForce = false)
+        public void ShowRawImage(RawImage rawImage, string imgUrl, Action<bool> callBack = null, bool isForce = false, bool updateSize = false)
         {
             if (imgUrl.IsEmpty())
             {
@@ -99,12 +99,12 @@ namespace com.selsatix.train
                 return;
             }
 
-            StartCoroutine(DownLoadImage(rawImage, isExitDownload ? "file://" + DownloadPath + "/" + fileName : imgUrl, callBack));
+            StartCoroutine(DownLoadImage(rawImage, isExitDownload ? "file://" + DownloadPath + "/" + fileName : imgUrl, callBack, updateSize));
         }
 
 
 
-        public IEnumerator DownLoadImage(RawImage rawImage, string imgUrl, Action<bool> callBack)
+        public IEnumerator DownLoadImage(RawImage rawImage, string imgUrl, Action<bool> callBack, bool updateSize = false)
         {
             var req = UnityWebRequestTexture.GetTexture(imgUrl);
             req.timeout = 10;
@@ -126,6 +126,7 @@ namespace com.selsatix.train
                 if (rawImage)
                 {
                     rawImage.texture = texture.texture;
+                    if (updateSize) rawImage.SetNativeSize();
                 }
 
                 if (imgUrl.StartsWith("http"))

@@ -11,6 +11,7 @@ using UnityEngine.Networking;
 
 namespace com.selsatix.train
 {
+	namespace Data {
 	#region 数据类
 
 	#region 相同结果
@@ -577,6 +578,7 @@ namespace com.selsatix.train
 	#endregion
 	
 	#endregion
+	}
 	
 	public static class HttpUtils
 	{

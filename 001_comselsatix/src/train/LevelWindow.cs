@@ -82,7 +82,7 @@ namespace com.selsatix.train
 
                      if (!err.IsEmpty())
                      {
-                         Public.Instance.ShowWindow("阶段选择", "无法获取阶段：" + err, onClick: null, info: "确  定");
+                         Public.Instance.ShowWindow("阶段选择", "无法获取阶段：" + err, null, false, null, "确  定");
                          return;
                      }
 

@@ -512,6 +512,8 @@ namespace com.selsatix.train
             transform.Find("Top/BtnHead").GetComponent<Button>().onClick.AddListener(OnHead);
             //主页界面下方的(课程库)按钮
             transform.Find("Mid/BtnLevel").GetComponent<Button>().onClick.AddListener(OnLevel);
+            //麦粒按钮
+            transform.Find("Top/BtnCoin").GetComponent<Button>().onClick.AddListener(OnCoin);
             //根据 IsAppVerify 判断是否审核模式
             if (UserPrefs.IsAppVerify || !UserPrefs.HasUser())
             {
@@ -572,6 +574,19 @@ namespace com.selsatix.train
                 Instantiate(introWindowPrefab, GameObject.Find("Canvas").transform);
             }
             IntroWindow.Instance.ShowOrHide(true, true);
+        }
+
+        //麦粒
+        private void OnCoin()
+        {
+            SoundManager.Instance.PlayButton();
+            // Lessons keep the coin total in the database; the window shows UserPrefs.Coin.
+            UserPrefs.Coin = DBUtil.Instance.getTotalCoin(UserPrefs.UserId);
+            if (CoinWindow.Instance == null)
+            {
+                Instantiate(coinWindowPrefab, GameObject.Find("Canvas").transform);
+            }
+            CoinWindow.Instance.ShowOrHide(true, true);
         }
 
         //课程列表

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using Com.SelsaTix.Ziqi.Common;
-using Com.SelsaTix.Ziqi.Core.Control.Common;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -371,6 +369,7 @@ namespace com.selsatix.train {
             public void ShowUserAgreement(Action<bool> onClick, bool needCount = false, bool needCancel = true) 
             {
                 _onClick = onClick;
+                _content.text = UserPrefs.UserAgreementInfo.content;
                 _content.rectTransform.anchoredPosition = Vector2.zero;
                 if (needCancel)
                 {

@@ -1,5 +1,3 @@
-using Com.SelsaTix.Ziqi.Core.Control.Common;
-using Com.SelsaTix.Ziqi.Core.Model.DataModel;
 using System;
 using System.Collections.Generic;
 

@@ -126,7 +126,7 @@ namespace com.selsatix.train
 
         public static bool HasAddDeviceCode
         {
-            get => PlayerPrefs.GetInt(Prefix + "_hasAddDeviceCode", 0) == 0;
+            get => PlayerPrefs.GetInt(Prefix + "_hasAddDeviceCode", 1) == 0;
             set
             {
                 PlayerPrefs.SetInt(Prefix + "_hasAddDeviceCode", value ? 0 : 1);

@@ -26,7 +26,7 @@ namespace com.selsatix.train
         {
             get
             {
-                if (HttpUtils.Mode != HttpUtils.EMode.Release)
+                if (HttpUtils.Mode != 0)
                 {
                     return DebugHead;
                 }
@@ -60,7 +60,7 @@ namespace com.selsatix.train
             _webview.AddUrlScheme(UrlScheme);
             _webview.OnMessageReceived += ((UniWebView view, UniWebViewMessage message) =>
             {
-                if (HttpUtils.Mode != HttpUtils.EMode.Release)
+                if (HttpUtils.Mode != 0)
                 {
                     Debug.Log("来自网页：" + message.RawMessage);
                 }
@@ -130,7 +130,7 @@ namespace com.selsatix.train
 
         public void ShowUrl(string url, Action onClose = null, bool isGame = false)
         {
-            if (HttpUtils.Mode != HttpUtils.EMode.Release)
+            if (HttpUtils.Mode != 0)
             {
                 Debug.Log("打开url:" + url);
             }
@@ -370,7 +370,7 @@ namespace com.selsatix.train
 
             JsonData value = JsonMapper.ToObject(json);
             PlatformMethod.Instance.WxMiniProgram(value["userName"].ToString(), value["path"].ToString(),
-                HttpUtils.Mode == HttpUtils.EMode.Release ? 0 : 2);
+                HttpUtils.Mode == 0 ? 0 : 2);
             return "1";
         }
 

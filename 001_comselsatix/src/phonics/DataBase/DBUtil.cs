@@ -256,7 +256,7 @@ namespace com.selsatix.phonics.DataBase
             }
             else
             {
-                _dbHelper.InsertValues(TableBabyInfo, new[] { "coin_total" }, newValues);
+                _dbHelper.InsertValues(TableBabyInfo, new[] { "uid", "coin_total" }, new[] { Quote(uid), coin.ToString() });
             }
         }
 
@@ -316,7 +316,7 @@ namespace com.selsatix.phonics.DataBase
         public ScheduleClassBean getScheduleClassBean(string uid)
         {
             var columns = new[] { "u_cls_is_comp", "u_cls_score_avg", "u_cls_coin_can_get",
-                "u_cls_total_time", "u_cls_total_times", "u_cls_current_total_exp", "u_cls_medal_exp", "u_cls_unlock_exp"};
+                "u_cls_total_time", "u_cls_total_times", "u_cls_current_total_exp", "u_cls_medal_exp", "u_cls_unlock_exp", "u_cls_max_exp"};
             var args = new[] { "uid", "u_cls_id" };
             var param = new[] { "=", "=" };
             var argsValue = new[] { Quote(uid), Quote(ClassId) };
@@ -332,9 +332,10 @@ namespace com.selsatix.phonics.DataBase
             schedule.clsCanGetCoin = reader.GetInt32(reader.GetOrdinal(columns[2]));
             schedule.clsTotalTime = reader.GetInt64(reader.GetOrdinal(columns[3]));
             schedule.clsTotalTimes = reader.GetInt32(reader.GetOrdinal(columns[4]));
-            schedule.clsTotalExp = reader.GetInt32(reader.GetOrdinal(columns[5]));
+            schedule.clsCurrentTotalExp = reader.GetInt32(reader.GetOrdinal(columns[5]));
             schedule.clsMedalExp = reader.GetInt32(reader.GetOrdinal(columns[6]));
             schedule.clsUnlockExp = reader.GetInt32(reader.GetOrdinal(columns[7]));
+            schedule.clsTotalExp = reader.GetInt32(reader.GetOrdinal(columns[8]));
             return schedule;
         }
 
@@ -476,6 +477,7 @@ namespace com.selsatix.phonics.DataBase
 
             var reader = _dbHelper.ReadTable(uri, projection, selection, selectionArgs, sortOrder);
             var dataResult = new JsonData();
+            dataResult.SetJsonType(JsonType.Array);
             while (reader.Read())
             {
                 var rowResult = new JsonData();

@@ -40,7 +40,7 @@ namespace com.selsatix.phonics.DataBase
         /// <param name="msg"></param>
         public string onUnityMessage(string msg)
         {
-            if (HttpUtils.Mode != HttpMode.Release) Debug.Log("接收到：" + msg);
+            if (HttpUtils.Mode != 0) Debug.Log("接收到：" + msg);
             var spt = msg.Split(new[] {"::"}, 2, StringSplitOptions.None);
             var cmd = spt[0];
             if (Externs.IsEmpty(cmd) || !handlers.ContainsKey(cmd)) return null;

@@ -26,8 +26,8 @@ namespace com.selsatix.phonics.DataBase
             MessageReceiver.Instance.RegisterHandler<AlgorithmSysBean>("setAlgorithmSysBean", setAlgorithmSysBean);
             MessageReceiver.Instance.RegisterHandler<JsonData>("allChapterComplete",
                 json => allChapterComplete((string) json["classID"], (string) json["uid"]));
-            MessageReceiver.Instance.RegisterHandler<JsonData>("getAlgorithmSysBean",
-                json => json == null ? getAlgorithmSysBean() : getAlgorithmSysBean((string) json["classId"]));
+            MessageReceiver.Instance.RegisterHandler("getAlgorithmSysBean",
+                json => json == null ? getAlgorithmSysBean() : getAlgorithmSysBean((string) JsonMapper.ToObject(json)["classId"]));
             MessageReceiver.Instance.RegisterHandler<JsonData>("getChCanGetCoin",
                 json =>
                 {

@@ -375,4 +375,99 @@ namespace ILRuntime.Runtime.Generated
             return ILIntepreter.PushObject(__ret, __mStack, result_of_this_method);
         }
     }
+
+    unsafe partial class com_selsatix_starter_CatmullRomSpline_Binding
+    {
+        static StackObject* valueAt_0(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
+        {
+            ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
+            // The float argument sits at esp-1 and the instance at esp-2; the point replaces the
+            // instance slot.
+            StackObject* __ret = ILIntepreter.Minus(__esp, 2);
+            StackObject* ptr_of_this_method;
+            StackObject* __esp_param1 = ILIntepreter.Minus(__esp, 1);
+
+            System.Single param1 = (System.Single)typeof(System.Single).CheckCLRTypes(StackObject.ToObject(__esp_param1, __domain, __mStack));
+            __intp.Free(__esp_param1);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 2);
+            com.selsatix.starter.CatmullRomSpline instance_of_this_method = (com.selsatix.starter.CatmullRomSpline)typeof(com.selsatix.starter.CatmullRomSpline).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+
+            var result_of_this_method = instance_of_this_method.valueAt(param1);
+            // Vector2 has no value type binder here, so it is pushed boxed.
+            return ILIntepreter.PushObject(__ret, __mStack, result_of_this_method);
+        }
+
+        static StackObject* approximate_1(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
+        {
+            ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
+            StackObject* __ret = ILIntepreter.Minus(__esp, 2);
+            StackObject* ptr_of_this_method;
+            StackObject* __esp_param1 = ILIntepreter.Minus(__esp, 1);
+
+            UnityEngine.Vector2 param1 = (UnityEngine.Vector2)typeof(UnityEngine.Vector2).CheckCLRTypes(StackObject.ToObject(__esp_param1, __domain, __mStack));
+            __intp.Free(__esp_param1);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 2);
+            com.selsatix.starter.CatmullRomSpline instance_of_this_method = (com.selsatix.starter.CatmullRomSpline)typeof(com.selsatix.starter.CatmullRomSpline).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+
+            var result_of_this_method = instance_of_this_method.approximate(param1);
+            // A float result is kept in the slot itself rather than in __mStack.
+            __ret->ObjectType = ObjectTypes.Float;
+            *(float*)&__ret->Value = result_of_this_method;
+            return __ret + 1;
+        }
+
+        static StackObject* approximate_2(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
+        {
+            ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
+            // Three slots: the instance at esp-3, the point at esp-2 and near at esp-1.
+            StackObject* __ret = ILIntepreter.Minus(__esp, 3);
+            StackObject* ptr_of_this_method;
+            StackObject* __esp_param2 = ILIntepreter.Minus(__esp, 1);
+
+            System.Int32 param2 = (System.Int32)typeof(System.Int32).CheckCLRTypes(StackObject.ToObject(__esp_param2, __domain, __mStack));
+            __intp.Free(__esp_param2);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 2);
+            UnityEngine.Vector2 param1 = (UnityEngine.Vector2)typeof(UnityEngine.Vector2).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 3);
+            com.selsatix.starter.CatmullRomSpline instance_of_this_method = (com.selsatix.starter.CatmullRomSpline)typeof(com.selsatix.starter.CatmullRomSpline).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+
+            var result_of_this_method = instance_of_this_method.approximate(param1, param2);
+            __ret->ObjectType = ObjectTypes.Float;
+            *(float*)&__ret->Value = result_of_this_method;
+            return __ret + 1;
+        }
+    }
+
+    unsafe partial class DG_Tweening_DOTween_Binding
+    {
+        static StackObject* To_1(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
+        {
+            ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
+            // Static with four arguments: getter at esp-4, setter at esp-3, end value at esp-2 and
+            // duration at esp-1. The delegates are host delegates the script handed over.
+            StackObject* __ret = ILIntepreter.Minus(__esp, 4);
+            StackObject* ptr_of_this_method;
+            StackObject* __esp_param3 = ILIntepreter.Minus(__esp, 1);
+
+            System.Single param3 = (System.Single)typeof(System.Single).CheckCLRTypes(StackObject.ToObject(__esp_param3, __domain, __mStack));
+            __intp.Free(__esp_param3);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 2);
+            System.Single param2 = (System.Single)typeof(System.Single).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 3);
+            DG.Tweening.Core.DOSetter<System.Single> param1 = (DG.Tweening.Core.DOSetter<System.Single>)typeof(DG.Tweening.Core.DOSetter<System.Single>).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+            ptr_of_this_method = ILIntepreter.Minus(__esp, 4);
+            DG.Tweening.Core.DOGetter<System.Single> param0 = (DG.Tweening.Core.DOGetter<System.Single>)typeof(DG.Tweening.Core.DOGetter<System.Single>).CheckCLRTypes(StackObject.ToObject(ptr_of_this_method, __domain, __mStack));
+            __intp.Free(ptr_of_this_method);
+
+            var result_of_this_method = DG.Tweening.DOTween.To(param0, param1, param2, param3);
+
+            return ILIntepreter.PushObject(__ret, __mStack, result_of_this_method);
+        }
+    }
 }
