@@ -95,7 +95,7 @@ namespace com.selsatix.train {
         /// </summary>
         public bool Clickable
         {
-            get => _clickMask.gameObject.activeInHierarchy;
+            get => !_clickMask.gameObject.activeInHierarchy;
             set => _clickMask.gameObject.SetActive(!value);
         }
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 using Microsoft.Data.Sqlite;
 
@@ -78,7 +77,7 @@ namespace com.selsatix.phonics.DataBase
         }
 
         /// <summary>
-        /// Android ContentProvider 式查询：table 可为表名或以表名结尾的 uri；selection 中的 ? 依次绑定 selectionArgs
+        /// Android ContentProvider 式查询：table 可为表名或以表名结尾的 uri；selection 中的 ? 依次换成 selectionArgs（DBUtil 已加引号）
         /// </summary>
         public SqliteDataReader ReadTable(string table, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
@@ -86,17 +85,16 @@ namespace com.selsatix.phonics.DataBase
             var sql = new StringBuilder("SELECT ")
                 .Append(projection == null || projection.Length == 0 ? "*" : string.Join(", ", projection))
                 .Append(" FROM \"").Append(name.Replace("\"", "\"\"")).Append('"');
-            var args = new List<string>();
             if (!string.IsNullOrEmpty(selection))
             {
                 sql.Append(" WHERE ");
+                var index = 0;
                 char quote = '\0';
                 foreach (var c in selection)
                 {
-                    if (quote == '\0' && c == '?')
+                    if (quote == '\0' && c == '?' && selectionArgs != null && index < selectionArgs.Length)
                     {
-                        sql.Append("$arg").Append(args.Count);
-                        args.Add(Unquote(selectionArgs != null && args.Count < selectionArgs.Length ? selectionArgs[args.Count] : null));
+                        sql.Append(selectionArgs[index++]);
                         continue;
                     }
                     if (quote == '\0' && (c == '\'' || c == '"')) quote = c;
@@ -108,12 +106,7 @@ namespace com.selsatix.phonics.DataBase
             {
                 sql.Append(" ORDER BY ").Append(sortOrder);
             }
-            var command = NewCommand(sql.ToString());
-            for (var i = 0; i < args.Count; i++)
-            {
-                command.Parameters.AddWithValue("$arg" + i, (object) args[i] ?? System.DBNull.Value);
-            }
-            return _reader = command.ExecuteReader();
+            return ExecuteQuery(sql.ToString());
         }
 
         /// <summary>
@@ -147,13 +140,6 @@ namespace com.selsatix.phonics.DataBase
             _command.Dispose();
             _reader = null;
             _command = null;
-        }
-
-        // DBUtil 的 selectionArgs 已写成 "值"（内部引号成对），绑定前还原
-        private static string Unquote(string value)
-        {
-            if (value == null || value.Length < 2 || value[0] != '"' || value[value.Length - 1] != '"') return value;
-            return value.Substring(1, value.Length - 2).Replace("\"\"", "\"");
         }
     }
 }
