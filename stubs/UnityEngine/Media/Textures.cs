@@ -207,6 +207,18 @@ namespace UnityEngine
         }
     }
 
+    public static class Graphics
+    {
+        /// <summary>Draws the texture over the whole render target, scaled to the nearest pixel.</summary>
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            var src = ((Texture2D)source).GetPixels32();
+            for (int y = 0; y < dest.height; y++)
+            for (int x = 0; x < dest.width; x++)
+                dest.pixels[y * dest.width + x] = src[y * source.height / dest.height * source.width + x * source.width / dest.width];
+        }
+    }
+
     public enum SpriteAlignment
     {
         Center = 0,
