@@ -16,7 +16,7 @@ namespace Player
     {
         public static TextWriter Out = Console.Out;
         // Real seconds of frames run after each touch or callback, so tweens and replies settle.
-        public static float SettleSeconds = 0.8f;
+        public static float SettleSeconds = 0.5f;
 
         // Runs one command line; false on `quit`.
         public static bool Run(string line)
@@ -38,9 +38,18 @@ namespace Player
                     case "webclose": WebClose(); break;
                     default:
                         var (go, arg) = Target(rest);
+                        // A touch may name its screen point: "@X,Y" at the end.
+                        int at = arg.LastIndexOf('@');
+                        Vector2? point = null;
+                        if (at >= 0 && cmd != "type")
+                        {
+                            var xy = arg.Substring(at + 1).Split(',');
+                            point = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                            arg = arg.Substring(0, at).Trim();
+                        }
                         switch (cmd)
                         {
-                            case "click": Click(go, arg == "" ? null : arg); break;
+                            case "click": Click(go, arg == "" ? null : arg, point); break;
                             case "hold": Hold(go, arg == "" ? 1.5f : float.Parse(arg, CultureInfo.InvariantCulture)); break;
                             case "type": Type(go, arg); break;
                             case "toggle": Toggle(go, arg == "on"); break;
@@ -122,7 +131,7 @@ namespace Player
                     case Slider s: parts.Add("slider=" + s.value.ToString("0.00", CultureInfo.InvariantCulture)); break;
                     case Button b: parts.Add(b.interactable ? "button" : "button(disabled)"); break;
                     case Image i: parts.Add(i.sprite != null ? "img(" + i.sprite.name + ")" : "img"); break;
-                    case RawImage r: parts.Add(r.texture != null ? "raw(" + r.texture.name + ")" : "raw(-)"); break;
+                    case RawImage r: parts.Add(r.texture == null ? "raw(-)" : "raw(" + (r.texture.name != "" ? r.texture.name : r.texture.width + "x" + r.texture.height) + ")"); break;
                     case AudioSource a when a.isPlaying: parts.Add("sound(" + (a.clip != null ? a.clip.name : "-") + ")"); break;
                     case UniWebView w: parts.Add("web(" + (w.IsShown ? "shown " : "hidden ") + w.Url + ")"); break;
                     case MonoBehaviour m when m.GetType().Assembly != typeof(GameObject).Assembly && !(m is UniWebView):
@@ -175,10 +184,10 @@ namespace Player
         static PointerEventData Pointer(Vector2 at) => new PointerEventData(EventSystem.current)
         { position = at, pressPosition = at, button = PointerEventData.InputButton.Left, clickCount = 1 };
 
-        public static void Click(GameObject go, string linkText = null)
+        public static void Click(GameObject go, string linkText = null, Vector2? at = null)
         {
             if (!Touchable(go)) return;
-            var e = Pointer(PointOf(go, linkText));
+            var e = Pointer(at ?? PointOf(go, linkText));
             var press = ExecuteEvents.ExecuteHierarchy(go, e, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
             e.pointerPress = press;
             EngineHost.Frame();

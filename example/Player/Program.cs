@@ -22,7 +22,7 @@ namespace Player
                 lines.CompleteAdding();
             }) { IsBackground = true }.Start();
             // Frames run while no command is waiting, as the phone keeps running between touches.
-            while (!lines.IsCompleted)
+            while (!lines.IsCompleted && !EngineHost.QuitRequested)
             {
                 if (!lines.TryTake(out var line)) { EngineHost.Frame(); continue; }
                 if (System.Console.IsInputRedirected) System.Console.WriteLine("> " + line);

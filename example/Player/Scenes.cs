@@ -70,6 +70,11 @@ namespace Player
         {
             var canvas = Canvas();
             var main = Child(canvas, "Main");
+            // Layout: tiles in the lower part of the screen; the side bar 1030 wide at the left, its cover over the screen.
+            Place(main, Vector2.zero, Vector2.one);
+            Place(Child(main, "Bottom"), Vector2.zero, new Vector2(1, 0.65f));
+            Place(Child(main, "Bottom/Viewport"), Vector2.zero, Vector2.one);
+            Place(Child(main, "Bottom/Viewport/Content"), Vector2.up, Vector2.one, new Vector2(0.5f, 1), new Vector2(0, 1000));
             var scroll = Child(main, "Bottom").AddComponent<RefreshScrollRect>();
             scroll.content = (RectTransform)Child(main, "Bottom/Viewport/Content").transform;
             scroll.viewport = (RectTransform)Child(main, "Bottom/Viewport").transform;
@@ -83,6 +88,10 @@ namespace Player
             mc.dayPrefab = EngineHost.CreatePrefab("Day");
             mc.lessonStates = new[] { Sprite("state0"), Sprite("state1"), Sprite("state2"), Sprite("state3") };
             var side = Child(canvas, "SideBar");
+            Place(side, Vector2.zero, Vector2.up, new Vector2(0, 0.5f), new Vector2(1030, 0));
+            Place(Child(side, "Top"), new Vector2(0, 0.7f), Vector2.one);
+            Place(Child(side, "Bottom"), Vector2.zero, new Vector2(1, 0.7f));
+            Place(Child(side, "RawCover"), Vector2.zero, Vector2.up, new Vector2(0, 0.5f), new Vector2(1080, 0));
             Child(side, "Top/BtnHead/MaskHead/RawHead").AddComponent<RawImage>().texture = Tex("defaultHead");
             var sb = side.AddComponent<SideBarController>();
             sb.userDataWindowPrefab = UserDataWindowPrefab();
@@ -125,6 +134,16 @@ namespace Player
         }
 
         static GameObject Child(GameObject parent, string path) => parent.transform.Find(path).gameObject;
+
+        static void Place(GameObject go, Vector2 anchorMin, Vector2 anchorMax, Vector2? pivot = null, Vector2 size = default)
+        {
+            var rt = (RectTransform)go.transform;
+            rt.anchorMin = anchorMin;
+            rt.anchorMax = anchorMax;
+            rt.pivot = pivot ?? new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = size;
+            rt.anchoredPosition = Vector2.zero;
+        }
 
         // The roots wake in scene order once all of them are built.
         static void Roots(params GameObject[] roots)
