@@ -1,6 +1,6 @@
 // Stand-in for the app's server (every endpoint that HttpUtils calls, the lesson/common zips that resUrl names,
 // uploaded files and pictures): state in memory, courses, levels and days from data.json. Sign-in and payments are
-// plain stand-ins: a verification code is printed on the console; a day is paid only when free or when a test calls
+// plain stand-ins: a verification code is printed on the console; a day is paid only when a test calls
 // ServerState.SetPaid. Answers carry only the fields that the app's Response.cs classes declare, typed as they are.
 using System;
 using System.Buffers.Binary;
