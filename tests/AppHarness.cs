@@ -2,6 +2,7 @@
 // free loopback port (reached through HttpClient.DefaultProxy), a fresh data folder per start, and the player's
 // commands as the phone's touches.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -32,7 +33,17 @@ namespace Tests
             Server.StartAsync().GetAwaiter().GetResult();
             HttpClient.DefaultProxy = new WebProxy(Server.Urls.First());
             Scenes.Register();
+            // A type initializer runs once a process (invoking it again does nothing): keep what it left in value fields.
+            foreach (var field in new[] { typeof(com.selsatix.train.AppEntry).Assembly, typeof(com.selsatix.starter.Starter).Assembly }.SelectMany(StaticFields))
+            {
+                if (field.FieldType.IsValueType) Initial[field] = field.GetValue(null);
+            }
         }
+
+        private static readonly Dictionary<FieldInfo, object> Initial = new Dictionary<FieldInfo, object>();
+
+        private static IEnumerable<FieldInfo> StaticFields(Assembly assembly) => assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)).Where(f => !f.IsLiteral && !f.IsInitOnly);
 
         public readonly string DataPath = Path.Combine(Path.GetTempPath(), "selsatix-app-" + Guid.NewGuid().ToString("N"));
         private readonly StringWriter _log = new StringWriter();
@@ -62,14 +73,7 @@ namespace Tests
         private static void Fresh(Assembly assembly)
         {
             if (assembly == typeof(com.selsatix.train.AppEntry).Assembly) com.selsatix.phonics.DataBase.DBUtil.Instance.Dispose();
-            foreach (var type in assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition))
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (!field.IsLiteral && !field.IsInitOnly) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-                }
-                type.TypeInitializer?.Invoke(null, null);
-            }
+            foreach (var field in StaticFields(assembly)) field.SetValue(null, Initial.GetValueOrDefault(field));
         }
 
         public string Log => _log.ToString();

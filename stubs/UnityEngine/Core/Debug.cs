@@ -97,5 +97,7 @@ namespace UnityEngine
         public static void DeleteKey(string key) { lock (_lock) { if (Values.Remove(key)) Write(); } }
         public static void DeleteAll() { lock (_lock) { Values.Clear(); Write(); } }
         public static void Save() { lock (_lock) Write(); }
+        // A new process (EngineHost.Reset) reads the file again, from the persistentDataPath of then.
+        internal static void Reload() { lock (_lock) _values = null; }
     }
 }

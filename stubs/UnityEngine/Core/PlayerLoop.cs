@@ -315,6 +315,7 @@ namespace UnityEngine
             Building = false;
             EngineHost.QuitRequested = false;
             SceneManagement.SceneManager.ResetState();
+            PlayerPrefs.Reload();
         }
     }
 }
