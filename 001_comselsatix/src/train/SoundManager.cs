@@ -100,8 +100,8 @@ namespace com.selsatix.train
         /// <returns>音乐源</returns>
         public AudioSource PlayButton()
         {
-            // Returns the button source without playing it; callers get the source and nothing
-            // sounds here, since no clip is assigned in this class.
+            _buttonAudio.clip = buttonClip;
+            _buttonAudio.Play();
             return _buttonAudio;
         }
 
