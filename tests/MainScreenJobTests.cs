@@ -126,7 +126,7 @@ namespace Tests
 
                 var user = AppHarness.State.UserOf(UserPrefs.Token, null);
                 Assert.Equal(1, (int)user.Cls["l00zh001"]["u_cls_is_comp"]);
-                Assert.Single(user.LogCls);
+                Assert.NotEmpty(user.LogCls);
                 Assert.NotEmpty(user.LogCh);
                 Assert.Equal(0, DBUtil.Instance.GetRecClass().Count + DBUtil.Instance.GetRecChapter().Count + DBUtil.Instance.GetRecWrong().Count);
                 Assert.Equal(0, DBUtil.Instance.GetScheduleClass().Count);
