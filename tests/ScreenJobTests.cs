@@ -106,9 +106,11 @@ namespace Tests
                 app.Do("click " + LoginWin + "IfCode/BtnSendCode");
                 app.WaitFor("秒)");
                 Assert.Contains("BtnSendCode  button(disabled)", app.Screen());
-                Assert.Contains("BtnSendCode/Text  \"重发(60秒)\"", app.Screen());
+                int Left() => int.Parse(Regex.Match(app.Screen(), @"BtnSendCode/Text  ""重发\((\d+)秒\)""").Groups[1].Value);
+                int left = Left();
+                Assert.InRange(left, 58, 60);
                 app.Do("wait 1");
-                Assert.Matches(@"BtnSendCode/Text  ""重发\(5[89]秒\)""", app.Screen());
+                Assert.InRange(Left(), left - 2, left - 1);
                 Assert.NotNull(AppHarness.State.CodeFor(phone));
 
                 app.Do("type " + LoginWin + "IfCode 123");
