@@ -94,6 +94,38 @@ namespace Tests
         }
 
         [Fact]
+        public void OnAndroidTheLessonAppAloneCopiesTheBundledZipsBeforeItsEntryRuns()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "selsatix-lesson-" + Guid.NewGuid().ToString("N"));
+            var persistent = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+            Environment.SetEnvironmentVariable("UNITY_IDENTIFIER", "com.selsatix.l00ne001");
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", data);
+            Application.platform = RuntimePlatform.Android;
+            var log = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                EngineHost.Reset();
+                var mono = new GameObject("MainMono").AddComponent<MainMono>();
+
+                Assert.True(EngineHost.RunUntil(() => log.ToString().Contains("onUnityMessage(internal/hide_splash)"), 10), log.ToString());
+                Assert.True(File.Exists(Path.Combine(data, "lessons", "common", "common.dll")));
+                Assert.Contains($"[l00ne001] Init l00ne001 at {data}/lessons: user '', common True", log.ToString());
+                mono.OnMsg("finish 70");
+                Assert.Contains("onUnityMessage(updateClsSchedule::{\"uid\":\"\",\"classId\":\"l00ne001\"", log.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Application.platform = RuntimePlatform.LinuxPlayer;
+                Environment.SetEnvironmentVariable("UNITY_IDENTIFIER", null);
+                Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
+                try { Directory.Delete(data, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
         public void SplineFindsTheTOfPointsOnAndNearThePath()
         {
             var path = new GameObject("Path").AddComponent<UIPath>();

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): the Android Java bridge. There is no Java VM: every call is logged
 // ("Android: ...") and answers the default value, except that a string answers "" and a Java object answers a new
-// AndroidJavaObject standing for it, so chained calls go on.
+// AndroidJavaObject standing for it, so chained calls go on. The current activity stands for the lesson launcher's
+// host activity: its getLocalClassName() answers "StarterActivity", so the launcher's start params and messages
+// reach this bridge (and its log).
 
 namespace UnityEngine
 {
@@ -24,6 +26,7 @@ namespace UnityEngine
         public T Call<T>(string methodName, params object[] args)
         {
             Log(methodName, args);
+            if (methodName == "getLocalClassName" && _name.EndsWith(".currentActivity")) return (T)(object)"StarterActivity";
             return Answer<T>(_name + "." + methodName + "()");
         }
 
