@@ -114,11 +114,22 @@ namespace Tests
                 Assert.Contains($"[l00ne001] Init l00ne001 at {data}/lessons: user '', common True", log.ToString());
                 mono.OnMsg("finish 70");
                 Assert.Contains("onUnityMessage(updateClsSchedule::{\"uid\":\"\",\"classId\":\"l00ne001\"", log.ToString());
+
+                // An update of the app (another build) unzips over the files of the earlier one.
+                var dll = Path.Combine(data, "lessons", "l00ne001", "l00ne001.dll");
+                File.WriteAllText(dll, "old");
+                Environment.SetEnvironmentVariable("UNITY_BUILD_GUID", "0000000000000000000000000000000b");
+                EngineHost.Reset();
+                ResetStarter();
+                new GameObject("MainMono").AddComponent<MainMono>();
+                Assert.True(EngineHost.RunUntil(() => log.ToString().Split("internal/hide_splash").Length == 3, 10), log.ToString());
+                Assert.NotEqual("old", File.ReadAllText(dll));
             }
             finally
             {
                 Console.SetOut(console);
                 Application.platform = RuntimePlatform.LinuxPlayer;
+                Environment.SetEnvironmentVariable("UNITY_BUILD_GUID", null);
                 Environment.SetEnvironmentVariable("UNITY_IDENTIFIER", null);
                 Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", persistent);
                 try { Directory.Delete(data, true); } catch (IOException) { }

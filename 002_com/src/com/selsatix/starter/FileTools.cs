@@ -22,12 +22,13 @@ namespace com.selsatix.starter {
 		}
 
 		/// <summary>
-		/// Entry names are read as UTF-8 so that non-ASCII file names come out intact.
+		/// Entry names are read as UTF-8 so that non-ASCII file names come out intact. Files already in
+		/// dstDir are overwritten.
 		/// </summary>
 		public static void UnzipFile(string zipFile, string dstDir, string filter = null) {
 			var arg = new ReadOptions() { Encoding = Encoding.UTF8 };
 			using (ZipFile zip = Ionic.Zip.ZipFile.Read(zipFile, arg)) {
-				zip.ExtractAll(dstDir);
+				zip.ExtractAll(dstDir, ExtractExistingFileAction.OverwriteSilently);
 			}
 		}
 

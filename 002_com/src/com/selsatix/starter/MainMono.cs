@@ -91,6 +91,7 @@ namespace com.selsatix.starter {
                 yield return req.SendWebRequest();
                 if (req.isHttpError || req.isNetworkError) {
                     Debug.LogError(req.error + ":" + commonZipUrl + " => " + commonZipPath);
+                    req.Dispose();
                     // On failure the coroutine ends without saving the build GUID, so the next
                     // launch retries the copy.
                     yield break;
@@ -109,6 +110,7 @@ namespace com.selsatix.starter {
             yield return reqClass.SendWebRequest();
             if (reqClass.isHttpError || reqClass.isNetworkError) {
                 Debug.LogError(reqClass.error + ":" + classZipUrl + " => " + classZipPath);
+                reqClass.Dispose();
                 yield break;
             }
             reqClass.Dispose();

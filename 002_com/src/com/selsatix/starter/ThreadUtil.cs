@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace com.selsatix.starter {
 	internal class ThreadState {
-		public bool complete;
+		public volatile bool complete;
 		public Exception error;
 	}
 
