@@ -205,8 +205,26 @@ namespace Tests
         [Fact]
         public void J14_ProfileFiltersNickAndSavesSexAndBirthday()
         {
+            // East of UTC, a new user's profile is confirmed with today as the birthday.
+            System.Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
+            System.TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using var app = SignedIn("13911110141");
+                long now = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                Assert.InRange(AppHarness.State.UserOf(UserPrefs.Token, null).Birthday, now - 60000, now);
+                ProfileFiltersNickAndSavesSexAndBirthday(app);
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("TZ", null);
+                System.TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        static void ProfileFiltersNickAndSavesSexAndBirthday(AppHarness app)
+        {
             const string Blank = "Canvas/UserDataWindow(Clone)/Scroll View/Viewport/Content/ImgBlank/";
-            using var app = SignedIn("13911110141");
             app.Do("click Canvas/Main/Top/BtnHead");
             app.Do("click Canvas/SideBar/Bottom/UserData");
             app.Do("type " + Blank + "IfNick 小明😀!@# Ming");
@@ -230,6 +248,21 @@ namespace Tests
         }
 
         [Fact]
+        public void LevelAndCommonInfoOfOneUserAreNotAnothers()
+        {
+            using var app = SignedIn("13911110111");
+            var (type, level) = (UserPrefs.LessonType, UserPrefs.Level);
+            Assert.NotNull(LessonPrefs.LevelInfo(type, level));
+            Assert.NotNull(LessonPrefs.CommonInfo);
+            // Another user signs in on this phone in the same session.
+            UserPrefs.ForcedLogout();
+            app.SignIn("13911110112");
+            app.WaitFor("{UserDataWindow}");
+            Assert.Null(LessonPrefs.LevelInfo(type, level));
+            Assert.Null(LessonPrefs.CommonInfo);
+        }
+
+        [Fact]
         public void J15_CameraPhotoIsUploadedAsTheHead()
         {
             const string Head = "Canvas/UserDataWindow(Clone)/Scroll View/Viewport/Content/ImgBlank/BtnHead";
@@ -243,10 +276,26 @@ namespace Tests
             app.Do("click Canvas/CameraWindow(Clone)/Bottom/BtnSave");
             app.WaitFor(Head + "/MaskHead/RawHead  raw(256x256)");
             int files = AppHarness.State.Files.Count;
+            // The photo goes up, then the profile update finds no network: the next confirm uploads the photo again.
+            Commands.SettleSeconds = 0;
+            try
+            {
+                app.Do("click Canvas/UserDataWindow(Clone)/Scroll View/Viewport/Content/BtnConfirm");
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (AppHarness.State) return AppHarness.State.Files.Count > files; }, 10000));
+                System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy("http://127.0.0.1:1");
+                app.WaitFor("请检查设备网络是否连接正确");
+            }
+            finally
+            {
+                System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(System.Linq.Enumerable.First(AppHarness.Server.Urls));
+                Commands.SettleSeconds = 0.5f;
+            }
+            Assert.True(EngineHost.RunUntil(() => Public.Instance.Clickable, 5));
+            app.Do("click " + Dialog + "Btns/BtnConfirm");
             app.Do("click Canvas/UserDataWindow(Clone)/Scroll View/Viewport/Content/BtnConfirm");
             app.WaitFor("Canvas/Main/Top/BtnHead/MaskHead/RawHead  raw(256x256)");
             var user = AppHarness.State.UserOf(UserPrefs.Token, null);
-            Assert.Equal(files + 1, AppHarness.State.Files.Count);
+            Assert.Equal(files + 2, AppHarness.State.Files.Count);
             Assert.EndsWith("/file/" + System.Linq.Enumerable.Last(AppHarness.State.Files.Keys), user.HeadThumb);
         }
 
@@ -289,6 +338,14 @@ namespace Tests
             Assert.Contains(Dialog + "Content/TxtInfo  \"支付成功\"", app.Screen());
             app.Do("click " + Dialog + "Btns/BtnConfirm");
             Assert.Contains("Webview OnShouldClose", app.Log);
+
+            // A failed payment opens the shop page again in place of the hidden one.
+            app.Do("click Canvas/Main/Mid/BtnIntro");
+            app.Do("send WebviewController PayCallback -1");
+            Assert.Contains(Dialog + "Content/TxtInfo  \"支付失败\"", app.Screen());
+            app.Do("click " + Dialog + "Btns/BtnConfirm");
+            Assert.Matches(@"web\(shown \S*buyCourse\.html", app.Screen());
+            Assert.Single(WebviewController.Instance.GetComponents<UniWebView>());
 
             Assert.Equal("1", Commands.Msg("Web/show::{\"url\":\"myhtml/market/apptz/index.html\"}"));
             app.WaitFor("web(shown ");

@@ -1,6 +1,7 @@
 // One test a screen job, through the scenes as the player wires them (AppHarness).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using com.selsatix.phonics.DataBase;
@@ -52,6 +53,28 @@ namespace Tests
             app.Restart();
             app.WaitFor("{MainController}");
             Assert.DoesNotContain("解压：", app.Log.Substring(logged));
+
+            // A new build whose archive fails to unzip is not recorded: the next start unzips again.
+            var assets = app.DataPath + "-assets";
+            Directory.CreateDirectory(assets + "/lessons");
+            File.WriteAllText(assets + "/lessons/common_v2.zip", "not a zip");
+            Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", assets);
+            Environment.SetEnvironmentVariable("UNITY_BUILD_GUID", "0000000000000000000000000000000b");
+            try
+            {
+                app.Restart();
+                app.WaitFor("{MainController}");
+                logged = app.Log.Length;
+                app.Restart();
+                app.WaitFor("{MainController}");
+                Assert.Contains("解压：" + assets + "/lessons/common_v2.zip", app.Log.Substring(logged));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", null);
+                Environment.SetEnvironmentVariable("UNITY_BUILD_GUID", null);
+                Directory.Delete(assets, true);
+            }
         }
 
         [Fact]
@@ -230,6 +253,15 @@ namespace Tests
                 app.Do("wait 5");
                 app.Do("drag Canvas/Main/Bottom 0 -900");
                 Assert.True(EngineHost.RunUntil(() => Count(app.Log, "getClassInfo:") > asked, 5), app.Log);
+
+                // A head picture whose address ends in neither png nor jpg shows again from its cached copy.
+                lock (AppHarness.State) AppHarness.State.Files["head"] = new Texture2D(8, 8).EncodeToPNG();
+                user.HeadThumb = "http://test.learning-app.example:7777/file/head";
+                app.Restart();
+                app.WaitFor("Canvas/Main/Top/BtnHead/MaskHead/RawHead  raw(8x8)");
+                app.Do("wait 0.5");
+                app.Restart();
+                app.WaitFor("Canvas/Main/Top/BtnHead/MaskHead/RawHead  raw(8x8)");
             }
             finally
             {
@@ -295,6 +327,41 @@ namespace Tests
             Tap(app, "Public/Window/WindowBg/Btns/BtnConfirm");
             app.WaitFor("{LoginController}");
             Assert.False(UserPrefs.HasUser());
+        }
+
+        [Fact]
+        public void Public_HidingAnOpeningWindowUnblocksTouchesAndARepostedTaskWaitsAFrame()
+        {
+            using var app = new AppHarness();
+            app.WaitFor("{LoginController}");
+            // A scene change while a window is still opening.
+            Public.Instance.ShowWindow("课程", "此功能正在开发中，敬请期待！");
+            LoadingController.LoadAsync(SceneType.Login);
+            app.WaitFor("{LoadingController}");
+            Assert.True(Public.Instance.Clickable);
+
+            int runs = 0;
+            void Retry()
+            {
+                if (++runs < 100) Public.Instance.PostTask(Retry);
+            }
+            Public.Instance.PostTask(Retry);
+            EngineHost.Frame();
+            Assert.Equal(1, runs);
+            EngineHost.Frame();
+            Assert.Equal(2, runs);
+        }
+
+        [Fact]
+        public void HttpGet_SendsItsValuesAsTheyAre()
+        {
+            using var app = new AppHarness();
+            app.WaitFor("{LoginController}");
+            string platForm = null;
+            HttpUtils.Get<UserAgreementResponse>(Public.Instance, "book/anon/getUserAgreement",
+                new Dictionary<string, string> { ["platForm"] = "u3d+ios&v=2" }, (err, response) => platForm = response.info.platForm);
+            Assert.True(EngineHost.RunUntil(() => platForm != null, 10), app.Log);
+            Assert.Equal("u3d+ios&v=2", platForm);
         }
 
         [Fact]

@@ -134,6 +134,7 @@ namespace com.selsatix.train
             if (!Directory.Exists(zipDir)) yield break;
 
             var files = Directory.GetFiles(zipDir);
+            var unzipped = true;
             foreach (var file in files)
             {
                 if (file.EndsWith(".zip"))
@@ -148,6 +149,7 @@ namespace com.selsatix.train
                                 if (err != null)
                                 {
                                     Debug.LogError(err);
+                                    unzipped = false;
                                     return;
                                 }
                                 LessonPrefs.SetVersion("common", "", commonVersion);
@@ -162,6 +164,7 @@ namespace com.selsatix.train
                                 if (err != null)
                                 {
                                     Debug.LogError(err);
+                                    unzipped = false;
                                     return;
                                 }
                                 LessonPrefs.SetVersion(FirstLesson, "", lessonVersion);
@@ -170,7 +173,7 @@ namespace com.selsatix.train
                 }
             }
 
-            UserPrefs.BuildGuid = currentGuid;
+            if (unzipped) UserPrefs.BuildGuid = currentGuid;
         }
 
         private static IEnumerator UnzipFile(string srcFile, string dstDir, Action<string> callback)

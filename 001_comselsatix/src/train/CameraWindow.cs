@@ -334,6 +334,7 @@ namespace com.selsatix.train
 
         private void OnDestroy()
         {
+            Destroy(_webCamTexture);
             _webCamTexture = null;
             Instance = null;
         }

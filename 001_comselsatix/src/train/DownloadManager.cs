@@ -143,7 +143,7 @@ namespace com.selsatix.train
                     }
                     else
                     {
-                        bytes = texture.texture.GetRawTextureData();
+                        bytes = texture.texture.EncodeToPNG();
                     }
 
                     yield return ThreadUtil.WaitForJob(() => { File.WriteAllBytes(DownloadPath + "/" + fileName, bytes); }, _ => { });

@@ -89,7 +89,7 @@ namespace com.selsatix.train
             return new WaitForSpineTrackEntryEnd(entry);
         }
 
-        public static IEnumerator WaitForEvent(this AnimationState state, string eventName)
+        public static IEnumerator WaitForEvent(this Spine.AnimationState state, string eventName)
         {
             return new WaitForSpineEvent(state, eventName, true);
         }

@@ -638,11 +638,11 @@ namespace com.selsatix.train
 			foreach (string key in data.Keys)
 			{
 				paramBuilder.Append(paramBuilder.Length == 0 ? "?" : "&");
-				paramBuilder.AppendFormat("{0}={1}", key, data[key]);
+				paramBuilder.AppendFormat("{0}={1}", key, Uri.EscapeDataString(data[key] ?? ""));
 			}
 
-			url += paramBuilder.ToString();
 			url = Uri.EscapeUriString(url);
+			url += paramBuilder.ToString();
 			if (Mode != 0) Debug.Log($">>请求{url.Split('?')[0]}:\r\n{DataToString()}");
 			UnityWebRequest request = UnityWebRequest.Get(url);
 			request.timeout = Timeout;

@@ -19,14 +19,15 @@ namespace com.selsatix.train {
         private static readonly Dictionary<string, AppClassInfoResponse.Level> LevelInfos =
             new Dictionary<string, AppClassInfoResponse.Level>(13);
         private static AppClassInfoResponse.Common _commonInfo;
+        private static string _commonInfoUserId;
         /// <summary>
         /// Only the first U3D entry in commonList is stored.
         /// </summary>
         public static void AddAppClassInfo(LessonType lessonType, AppClassInfoResponse.Info info) {
             if (info.levels != null) {
-                string key = lessonType.ToString() + "_" + info.levels.level;
+                string key = $"{UserPrefs.UserId}_LevelInfo_{lessonType}_{info.levels.level}";
                 string json = JsonMapper.ToJson(info.levels);
-                PlayerPrefs.SetString($"{Prefix}_{UserPrefs.UserId}_LevelInfo_{key}", json);
+                PlayerPrefs.SetString($"{Prefix}_{key}", json);
                 PlayerPrefs.Save();
                 LevelInfos[key] = info.levels;
             }
@@ -38,6 +39,7 @@ namespace com.selsatix.train {
                         PlayerPrefs.SetString($"{Prefix}_{UserPrefs.UserId}_CommonInfo_U3D", json);
                         PlayerPrefs.Save();
                         _commonInfo = common;
+                        _commonInfoUserId = UserPrefs.UserId;
                         break;
                     }
                 }
@@ -45,12 +47,12 @@ namespace com.selsatix.train {
         }
 
         public static AppClassInfoResponse.Level LevelInfo(LessonType lessonType, string level) {
-            string key = lessonType.ToString() + "_" + level;
+            string key = $"{UserPrefs.UserId}_LevelInfo_{lessonType}_{level}";
             // Checks the cache first, then PlayerPrefs; returns null when nothing was stored.
             if (LevelInfos.ContainsKey(key)) {
                 return LevelInfos[key];
             }
-            string json = PlayerPrefs.GetString($"{Prefix}_{UserPrefs.UserId}_LevelInfo_{key}", "");
+            string json = PlayerPrefs.GetString($"{Prefix}_{key}", "");
             if (Externs.IsEmpty(json)) {
                 return null;
             } else {
@@ -62,7 +64,7 @@ namespace com.selsatix.train {
 
         public static AppClassInfoResponse.Common CommonInfo {
             get {
-                if (_commonInfo != null) {
+                if (_commonInfo != null && _commonInfoUserId == UserPrefs.UserId) {
                     return _commonInfo;
                 }
                 string json = PlayerPrefs.GetString($"{Prefix}_{UserPrefs.UserId}_CommonInfo_U3D", "");
@@ -70,6 +72,7 @@ namespace com.selsatix.train {
                     return null;
                 }
                 _commonInfo = JsonMapper.ToObject<AppClassInfoResponse.Common>(json);
+                _commonInfoUserId = UserPrefs.UserId;
                 return _commonInfo;
             }
             set {
@@ -77,6 +80,7 @@ namespace com.selsatix.train {
                 PlayerPrefs.SetString($"{Prefix}_{UserPrefs.UserId}_CommonInfo_U3D", json);
                 PlayerPrefs.Save();
                 _commonInfo = value;
+                _commonInfoUserId = UserPrefs.UserId;
             }
         }
 
@@ -102,7 +106,7 @@ namespace com.selsatix.train {
                 ids = "common";
                 PlayerPrefs.SetString(key, "common");
             }
-            if (!ids.Contains(classId)) {
+            if (System.Array.IndexOf(ids.Split(','), classId) < 0) {
                 PlayerPrefs.SetString(key, ids + "," + classId);
             }
             PlayerPrefs.Save();
@@ -115,7 +119,7 @@ namespace com.selsatix.train {
             PlayerPrefs.DeleteKey($"{Prefix}_{classId}_version");
             var key = $"{Prefix}_classIds";
             var ids = PlayerPrefs.GetString(key, "common");
-            ids = ids.Replace("," + classId, "");
+            ids = (ids + ",").Replace("," + classId + ",", ",").TrimEnd(',');
             PlayerPrefs.SetString(key, ids);
             PlayerPrefs.Save();
         }

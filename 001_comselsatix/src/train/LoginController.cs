@@ -159,7 +159,7 @@ namespace com.selsatix.train
                     // problem before any error text is checked.
                     Public.Instance.ShowNetworkWindow(null);
                 }
-                else if (!Externs.IsEmpty(err))
+                else if (!Externs.IsEmpty(err) || response.result != 1)
                 {
                     Public.Instance.ShowWindow("用户登陆", "用户登陆失败：" + err, null, false, null, "确  定");
                 }

@@ -167,7 +167,7 @@ namespace com.selsatix.train
                 {
                     Public.Instance.ShowNetworkWindow(null);
                 }
-                else if (!Externs.IsEmpty(err))
+                else if (!Externs.IsEmpty(err) || response.result != 1)
                 {
                     Public.Instance.ShowWindow("用户登陆", "用户登陆失败：" + err, null, false, null, "确  定");
                 }

@@ -14,19 +14,20 @@ namespace com.selsatix.train
         public override void SetVerticesDirty()
         {
             TextGenerationSettings settings = GetGenerationSettings(rectTransform.rect.size);
-            cachedTextGenerator.Populate(text, settings);
-            _textStr = new StringBuilder(text);
+            var rawText = text.Replace("\u00A0", "");
+            cachedTextGenerator.Populate(rawText, settings);
+            _textStr = new StringBuilder(rawText);
             var lines = cachedTextGenerator.lines;
             var startInsertIndex = -1;
-            for (var i = 1; i < lines.Count - 1; i++)
+            for (var i = 1; i < lines.Count; i++)
             {
-                if (Regex.IsMatch(text[lines[i].startCharIdx].ToString(), StrRegex))
+                if (Regex.IsMatch(rawText[lines[i].startCharIdx].ToString(), StrRegex))
                 {
                     var index = lines[i].startCharIdx;
                     var lastIndex = lines[i - 1].startCharIdx;
 
                     startInsertIndex = index - 1;
-                    var subString = text.Substring(lastIndex, index - lastIndex);
+                    var subString = rawText.Substring(lastIndex, index - lastIndex);
                     var matches = Regex.Matches(subString, @".(</color>|<color=#\w{6}>|(\！|\？|\，|\。|\《|\》|\）|\：|\“|\‘|\”|\’|\、|\；|\+|\-))+$");
                     if (matches.Count > 0)
                     {
@@ -40,8 +41,8 @@ namespace com.selsatix.train
             if (startInsertIndex >= 0)
             {
                 _textStr.Insert(startInsertIndex, '\u00A0');
-                text = _textStr.ToString();
             }
+            text = _textStr.ToString();
 
             base.SetVerticesDirty();
         }

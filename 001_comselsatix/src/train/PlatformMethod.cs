@@ -447,14 +447,9 @@ namespace com.selsatix.train
                 // through the deep link. Otherwise appDownload is opened as a URL.
                 if (!OpenApp(jsonData["androidAppName"].ToString()))
                 {
-                    if (CheckAppInstalled(jsonData["marketNameByChannel"].ToString()))
-                    {
-                        // The bool returned by LaunchAppMarket is not checked, so a failed market
-                        // launch does not fall through to the download URL.
-                        LaunchAppMarket(jsonData["marketNameByChannel"].ToString(),
-                            jsonData["marketDeepLink"].ToString());
-                    }
-                    else
+                    if (!CheckAppInstalled(jsonData["marketNameByChannel"].ToString())
+                        || !LaunchAppMarket(jsonData["marketNameByChannel"].ToString(),
+                            jsonData["marketDeepLink"].ToString()))
                     {
                         Application.OpenURL((jsonData["appDownload"].ToString()));
                     }

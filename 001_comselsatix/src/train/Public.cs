@@ -122,8 +122,8 @@ namespace com.selsatix.train {
             lock (_lockObj)
             {
                 // The lock is held while tasks run. A task that calls PostTask re-enters the same
-                // lock on this thread, so its new task runs in this same pass.
-                while (_tasks.Count > 0)
+                // lock on this thread; its new task waits for the next pass.
+                for (var count = _tasks.Count; count > 0; count--)
                 {
                     _tasks.Dequeue()?.Invoke();
                 }
@@ -218,13 +218,14 @@ namespace com.selsatix.train {
 
         /// <summary>
         /// Closes at once without sound or callback. Killing the tweens also discards a pending
-        /// close completion, so its callback never runs.
+        /// close completion, so its callback never runs; input is unblocked here instead.
         /// </summary>
         public void HideWindow()
         {
             _windowCover.DOKill();
             _windowBg.DOKill();
             _window.gameObject.SetActive(false);
+            Clickable = true;
         }
         #endregion
 
@@ -259,9 +260,8 @@ namespace com.selsatix.train {
         /// </summary>
         public DateTime CalcBirthday(ref long timeSince1970)
         {
-            // The epoch here is one second past midnight. For example, 86400000 ms gives
-            // 1970-01-02 00:00:01.
-            var startTime = new DateTime(1970, 1, 1, 0, 0, 1);
+            // The epoch is midnight UTC. For example, 86400000 ms gives 1970-01-02 00:00 UTC.
+            var startTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             DateTime birthday;
             if (timeSince1970 > 0)
             {
@@ -270,7 +270,7 @@ namespace com.selsatix.train {
             }
             else
             {
-                birthday = DateTime.Now;
+                birthday = DateTime.UtcNow;
                 timeSince1970 = (long)(birthday - startTime).TotalMilliseconds;
             }
             return birthday.ToLocalTime(); 

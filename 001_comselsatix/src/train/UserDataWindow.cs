@@ -218,9 +218,6 @@ namespace com.selsatix.train
                         return;
                     }
                     onFinish?.Invoke(response.url);
-                    // The temp file is deleted after onFinish, so it stays on disk if the upload
-                    // fails.
-                    File.Delete(HeadPngPath);
                 }, true, "上传头像中, 请稍后...");
             }
             else
@@ -257,6 +254,9 @@ namespace com.selsatix.train
                 userInfo.sex = sex;
                 userInfo.headThumb = headThumb;
                 UserPrefs.UserInfo = userInfo;
+                // The photo is deleted only once the profile naming it is saved, so after a failed
+                // update the next confirm uploads it again.
+                File.Delete(HeadPngPath);
                 onFinish?.Invoke();
             });
         }

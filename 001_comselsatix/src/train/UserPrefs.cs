@@ -66,8 +66,11 @@ namespace com.selsatix.train
                 {
                     PlayerPrefs.DeleteKey(Prefix + "_phone");
                 }
+                else
+                {
+                    PlayerPrefs.SetString(Prefix + "_phone", value);
+                }
 
-                PlayerPrefs.SetString(Prefix + "_phone", value);
                 PlayerPrefs.Save();
             }
         }
@@ -98,8 +101,11 @@ namespace com.selsatix.train
                 {
                     PlayerPrefs.DeleteKey(Prefix + "_token");
                 }
+                else
+                {
+                    PlayerPrefs.SetString(Prefix + "_token", value);
+                }
 
-                PlayerPrefs.SetString(Prefix + "_token", value);
                 PlayerPrefs.Save();
             }
         }

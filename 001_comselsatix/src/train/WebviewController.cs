@@ -54,6 +54,7 @@ namespace com.selsatix.train
 
         private void CreateWebView(Action onClose = null, bool isGame = false)
         {
+            if (_webview != null) Destroy(_webview);
             _webview = gameObject.AddComponent<UniWebView>();
             _webview.SetShowSpinnerWhileLoading(false);
             _webview.ReferenceRectTransform = transform as RectTransform;
@@ -194,16 +195,15 @@ namespace com.selsatix.train
                 builder.Append(UrlHead);
             }
 
-            builder.Append(action).Append(action.Contains("?") ? "&" : "?");
+            builder.Append(Uri.EscapeUriString(action)).Append(action.Contains("?") ? "&" : "?");
             foreach (KeyValuePair<string, string> item in data)
             {
-                builder.Append(item.Key).Append("=").Append(item.Value).Append("&");
+                builder.Append(item.Key).Append("=").Append(Uri.EscapeDataString(item.Value ?? "")).Append("&");
             }
 
             builder.Length -= 1;
 
             string url = builder.ToString();
-            url = Uri.EscapeUriString(url);
             ShowUrl(url, onClose, isGame);
         }
 
