@@ -1,4 +1,4 @@
-// The lesson runner (002_com: Starter, MainMono, DllLoader on the interpreter stand-in) with the lesson dlls that
+// The lesson runner (com.selsatix.starter: Starter, MainMono, DllLoader on the interpreter stand-in) with the lesson dlls that
 // stubs/lesson/lessons.targets builds into this project's StreamingAssets/lessons, and the helpers offered to lessons.
 using System;
 using System.Collections;

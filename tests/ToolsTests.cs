@@ -1,4 +1,4 @@
-// The helpers that lesson scripts call: FileTools, TextureTools (002_com) and Externs (the app).
+// The helpers that lesson scripts call: FileTools, TextureTools (com.selsatix.starter) and Externs (the app).
 using System;
 using System.IO;
 using System.Linq;
