@@ -79,11 +79,11 @@ namespace com.selsatix.starter {
                 }
             } else {
                 var pdbFile = new FileInfo(pdbPath);
-                using (var dllStream2 = new FileStream(dllFile.FullName, FileMode.Open, FileAccess.Read))
-                using (var pdbStream2 = new FileStream(pdbFile.FullName, FileMode.Open)) {
-                    appdomain.LoadAssembly(dllStream2, pdbStream2, new PdbReaderProvider());
-                    dllStream2.Dispose();
-                    pdbStream2.Dispose();
+                using (var dllStream = new FileStream(dllFile.FullName, FileMode.Open, FileAccess.Read))
+                using (var pdbStream = new FileStream(pdbFile.FullName, FileMode.Open)) {
+                    appdomain.LoadAssembly(dllStream, pdbStream, new PdbReaderProvider());
+                    dllStream.Dispose();
+                    pdbStream.Dispose();
                 }
             }
         }

@@ -72,8 +72,8 @@ namespace com.selsatix.starter {
         IEnumerator CopyAndUnzip() {
             // A stored build GUID equal to the current build plus an existing lesson dll means the
             // unpacked files are current and copying is skipped.
-            var test = PlayerPrefs.GetString(cfg.classId + "_buildId", "");
-            if (test == Application.buildGUID && File.Exists(pathRoot + "/" + cfg.classId + "/" + cfg.classId + ".dll")) {
+            var buildId = PlayerPrefs.GetString(cfg.classId + "_buildId", "");
+            if (buildId == Application.buildGUID && File.Exists(pathRoot + "/" + cfg.classId + "/" + cfg.classId + ".dll")) {
                 yield break;
             }
 

@@ -12,11 +12,11 @@ namespace com.selsatix.starter {
         private readonly object[] oneParam;
 
         public UnityPlatform() {
-            var GO = GameObject.Find("MessageReceiver");
+            var receiverObject = GameObject.Find("MessageReceiver");
             // Resolved by name because the receiver type lives in the host's Assembly-CSharp and
             // is not referenced here.
             var receiverType = System.Type.GetType("com.selsatix.phonics.DataBase.MessageReceiver, Assembly-CSharp");
-            messageReceiver = GO.GetComponent(receiverType);
+            messageReceiver = receiverObject.GetComponent(receiverType);
             methodOnMsg = receiverType.GetMethod("onUnityMessage", new[] {typeof(string)});
             oneParam = new object[1];
         }

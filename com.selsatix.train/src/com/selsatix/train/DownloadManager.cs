@@ -91,15 +91,15 @@ namespace com.selsatix.train
             var fileName = imgUrl.Split('/').Last();
 
             //是否下载过了
-            var isExitDownload = File.Exists(DownloadPath + "/" + fileName);
+            var isDownloaded = File.Exists(DownloadPath + "/" + fileName);
 
-            if (isExitDownload && rawImage.texture && !isForce)
+            if (isDownloaded && rawImage.texture && !isForce)
             {
                 callBack?.Invoke(true);
                 return;
             }
 
-            StartCoroutine(DownLoadImage(rawImage, isExitDownload ? "file://" + DownloadPath + "/" + fileName : imgUrl, callBack, updateSize));
+            StartCoroutine(DownLoadImage(rawImage, isDownloaded ? "file://" + DownloadPath + "/" + fileName : imgUrl, callBack, updateSize));
         }
 
 

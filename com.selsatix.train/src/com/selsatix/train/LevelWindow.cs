@@ -127,9 +127,9 @@ namespace com.selsatix.train
                 }
             }
 
-            foreach (var transform in _tempBtnLevels.Values)
+            foreach (var btnLevel in _tempBtnLevels.Values)
             {
-                DestroyImmediate(transform);
+                DestroyImmediate(btnLevel);
             }
 
             _tempBtnLevels.Clear();

@@ -17,7 +17,7 @@ namespace com.selsatix.train
         /// Payload of the "OneKeyLogin/Success" native message; field names must match the JSON
         /// keys for JsonMapper to fill them.
         /// </summary>
-        private class MyToken
+        private class OneKeyToken
         {
             public string token;
             public string checkType;
@@ -151,8 +151,8 @@ namespace com.selsatix.train
         /// </summary>
         private string OneKeyLoginSuccess(string json)
         {
-            MyToken myToken = JsonMapper.ToObject<MyToken>(json);
-            HttpUtils.FastLogin(this, null, myToken.token, myToken.checkType, delegate (string err, LoginResponse response) {
+            OneKeyToken oneKeyToken = JsonMapper.ToObject<OneKeyToken>(json);
+            HttpUtils.FastLogin(this, null, oneKeyToken.token, oneKeyToken.checkType, delegate (string err, LoginResponse response) {
                 if (response == null)
                 {
                     // A null response means no usable reply arrived, so it is shown as a network

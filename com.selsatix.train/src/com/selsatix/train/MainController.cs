@@ -110,10 +110,10 @@ namespace com.selsatix.train
             {
                 // A visitor has no server session, so course info comes from a platform-specific
                 // JSON file bundled under Resources.
-                TextAsset AppClassInfo = Resources.Load("Json/AppClassInfoResponse_" + (Application.platform == RuntimePlatform.Android ? "android" : "ios")) as TextAsset;
-                if (AppClassInfo != null && !Externs.IsEmpty(AppClassInfo.text))
+                TextAsset appClassInfo = Resources.Load("Json/AppClassInfoResponse_" + (Application.platform == RuntimePlatform.Android ? "android" : "ios")) as TextAsset;
+                if (appClassInfo != null && !Externs.IsEmpty(appClassInfo.text))
                 {
-                    var info = JsonMapper.ToObject<AppClassInfoResponse.Info>(AppClassInfo.text);
+                    var info = JsonMapper.ToObject<AppClassInfoResponse.Info>(appClassInfo.text);
                     LessonPrefs.AddAppClassInfo(LessonType.Nt, info);
                     _lessonManager.RefreshLevel(LessonType.Nt, info.levels.level);
                     CheckCommon();

@@ -162,8 +162,8 @@ namespace com.selsatix.train
             btnUserAgreement.onClick.AddListener(OnUserAgreement);
 
             // 同步学习进度
-            var btnShift = _bottom.Find("Sync").GetComponent<Button>();
-            btnShift.onClick.AddListener(OnSync);
+            var btnSync = _bottom.Find("Sync").GetComponent<Button>();
+            btnSync.onClick.AddListener(OnSync);
         }
 
         private void OnMessage()

@@ -222,9 +222,9 @@ namespace com.selsatix.train
             }
 
             // No free source, so the pool grows by one; it never shrinks while this object lives.
-            var _audio = gameObject.AddComponent<AudioSource>();
-            _audios.Add(_audio);
-            return _audio;
+            var newAudio = gameObject.AddComponent<AudioSource>();
+            _audios.Add(newAudio);
+            return newAudio;
         }
 
         #endregion

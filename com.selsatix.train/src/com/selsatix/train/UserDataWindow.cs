@@ -18,7 +18,7 @@ namespace com.selsatix.train
         private Image _imgCamera;
         private RawImage _rawHead;
         private InputField _ifNick;
-        private Toggle _tggFInfoMale;
+        private Toggle _tggInfoMale;
         private Toggle _tggInfoFemale;
         private Button _btnBirth;
         private Text _txtBirth;
@@ -50,8 +50,8 @@ namespace com.selsatix.train
             _ifNick = imgBlank.Find("IfNick").GetComponent<InputField>();
             _ifNick.LimitEmoji();
             _ifNick.LimitSymbol();
-            _tggFInfoMale = imgBlank.Find("ToggleGroup/ToggleMale").GetComponent<Toggle>();
-            _tggFInfoMale.onValueChanged.AddListener(OnSexChanged);
+            _tggInfoMale = imgBlank.Find("ToggleGroup/ToggleMale").GetComponent<Toggle>();
+            _tggInfoMale.onValueChanged.AddListener(OnSexChanged);
             _tggInfoFemale = imgBlank.Find("ToggleGroup/ToggleFemale").GetComponent<Toggle>();
             _tggInfoFemale.onValueChanged.AddListener(OnSexChanged);
             _btnBirth = imgBlank.Find("BtnBirth").GetComponent<Button>();
@@ -101,7 +101,7 @@ namespace com.selsatix.train
             var userInfo = UserPrefs.UserInfo;
             _ifNick.text = userInfo.alias;
             // Any non-zero sex is shown as male, and 0 as female.
-            _tggFInfoMale.isOn = userInfo.sex != 0;
+            _tggInfoMale.isOn = userInfo.sex != 0;
             _tggInfoFemale.isOn = userInfo.sex == 0;
             _tempBirth = userInfo.birthday;
             // CalcBirthday takes _tempBirth by ref and may adjust it; the stored value is what
@@ -190,7 +190,7 @@ namespace com.selsatix.train
             // when the choice differs from the saved sex.
             if (!isOn) { return; }
 
-            if ((_tggFInfoMale.isOn ? 1 : 0) != UserPrefs.UserInfo.sex)
+            if ((_tggInfoMale.isOn ? 1 : 0) != UserPrefs.UserInfo.sex)
             {
                 SoundManager.Instance.PlayButton();
             }
@@ -232,7 +232,7 @@ namespace com.selsatix.train
             // An empty nickname is replaced with a default name before upload.
             nick = nick.IsEmpty() ? "麦麦" : nick;
             var birth = _tempBirth;
-            var sex = _tggFInfoMale.isOn ? 1 : 0;
+            var sex = _tggInfoMale.isOn ? 1 : 0;
             HttpUtils.UpdateUserData(this, nick, birth, sex, headThumb, (err, response) =>
             {
                 if (response == null)

@@ -169,8 +169,8 @@ namespace com.selsatix.train
             var x = Mathf.Clamp(RectTransform.anchoredPosition.x / Space, 0, 1);
             // If the window was dragged less than 30% of Space it snaps back open without
             // rerunning ShowAction; otherwise it closes and HideAction runs.
-            var isShowOrHide = x < 0.3f;
-            ShowOrHide(isShowOrHide, !isShowOrHide);
+            var isShow = x < 0.3f;
+            ShowOrHide(isShow, !isShow);
         }
 
 

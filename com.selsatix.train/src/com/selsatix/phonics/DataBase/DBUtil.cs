@@ -353,11 +353,11 @@ namespace com.selsatix.phonics.DataBase
         /// </summary>
         public void updateRecWrong(RecWrongBean recWrongBean)
         {
-            var lables = new[] { "uid", "play_id", "u_cls_id", "u_ch_id", "study_id", "u_study_wrong_time", "u_study_wrong_times" };
+            var labels = new[] { "uid", "play_id", "u_cls_id", "u_ch_id", "study_id", "u_study_wrong_time", "u_study_wrong_times" };
             var values = new[] {Quote(recWrongBean.uid), Quote(recWrongBean.playId), Quote(recWrongBean.classId),
                 Quote(recWrongBean.chId), Quote(recWrongBean.studyId), recWrongBean.wrongTime.ToString(),
                 recWrongBean.chWrongTimes.ToString()};
-            _dbHelper.InsertValues(TableRecWrong, lables, values);
+            _dbHelper.InsertValues(TableRecWrong, labels, values);
         }
 
         /// <summary>
@@ -366,12 +366,12 @@ namespace com.selsatix.phonics.DataBase
         /// </summary>
         public void updateChRec(RecChapterBean rec)
         {
-            var lables = new[] { "uid", "u_cls_id", "u_ch_id", "play_id", "u_be_start_time", "u_be_end_time"
+            var labels = new[] { "uid", "u_cls_id", "u_ch_id", "play_id", "u_be_start_time", "u_be_end_time"
                 , "u_be_ch_is_exist", "u_ch_score", "u_ch_wrong_times", "u_ch_coin" };
             var values = new[] {Quote(rec.uid), Quote(rec.clsId), Quote(rec.chId), Quote(rec.playId), rec.chStartTime.ToString(),
                 rec.chEndTime.ToString(), rec.chIsExist.ToString(), rec.chScore.ToString(), rec.chWrongTimes.ToString(),
                 rec.chCoin.ToString()};
-            _dbHelper.InsertValues(TableRecChapter, lables, values);
+            _dbHelper.InsertValues(TableRecChapter, labels, values);
         }
 
         /// <summary>
@@ -380,9 +380,9 @@ namespace com.selsatix.phonics.DataBase
         /// </summary>
         public void updateChGetCoin(RecChapterBean rec)
         {
-            var lables = new[] { "uid", "u_ch_id", "u_cls_id", "u_time", "u_ch_coin" };
+            var labels = new[] { "uid", "u_ch_id", "u_cls_id", "u_time", "u_ch_coin" };
             var values = new[] { Quote(rec.uid), Quote(rec.chId), Quote(rec.clsId), rec.chEndTime.ToString(), rec.chCoin.ToString() };
-            _dbHelper.InsertValues(TableChapterCoin, lables, values);
+            _dbHelper.InsertValues(TableChapterCoin, labels, values);
         }
 
         public void updateChSchedule(ScheduleChapterBean schedule, bool needSync = true)
@@ -422,9 +422,9 @@ namespace com.selsatix.phonics.DataBase
         /// </summary>
         public void updateClsRec(RecClassBean rec)
         {
-            var lables = new[] { "uid", "u_cls_id", "u_cls_study_time", "u_be_start_time", "u_be_end_time" };
+            var labels = new[] { "uid", "u_cls_id", "u_cls_study_time", "u_be_start_time", "u_be_end_time" };
             var values = new[] { Quote(rec.uid), Quote(rec.classId), rec.clsStudyTime.ToString(), rec.clsStartTime.ToString(), rec.clsEndTime.ToString() };
-            _dbHelper.InsertValues(TableRecClass, lables, values);
+            _dbHelper.InsertValues(TableRecClass, labels, values);
         }
 
         public void updateClsSchedule(ScheduleClassBean schedule, bool needSync = true)
