@@ -75,15 +75,12 @@ namespace com.selsatix.starter {
             if (string.IsNullOrEmpty(pdbPath) || !File.Exists(pdbPath)) {
                 using (var dllStream = new FileStream(dllFile.FullName, FileMode.Open, FileAccess.Read)) {
                     appdomain.LoadAssembly(dllStream);
-                    dllStream.Dispose();
                 }
             } else {
                 var pdbFile = new FileInfo(pdbPath);
                 using (var dllStream = new FileStream(dllFile.FullName, FileMode.Open, FileAccess.Read))
                 using (var pdbStream = new FileStream(pdbFile.FullName, FileMode.Open)) {
                     appdomain.LoadAssembly(dllStream, pdbStream, new PdbReaderProvider());
-                    dllStream.Dispose();
-                    pdbStream.Dispose();
                 }
             }
         }

@@ -282,7 +282,6 @@ namespace com.selsatix.train
             tex.ReadPixels(rect, 0, 0);
             tex.Apply();
 
-            tex.Apply();
             var texture2D = GameUtils.ScaleTexture(tex, 256, 256);
             DestroyImmediate(tex);
 
@@ -318,17 +317,17 @@ namespace com.selsatix.train
                 rotationAngle += 180;
             }
 
-            _rawCamera.rectTransform.localEulerAngles = new Vector3(0.0f, 0.0f, (float)rotationAngle);
+            _rawCamera.rectTransform.localEulerAngles = new Vector3(0.0f, 0.0f, rotationAngle);
             _rawCamera.rectTransform.sizeDelta = new Vector2(_webCamTexture.width, _webCamTexture.height);
             // The V axis is flipped for the front camera, so the front and back feeds show the
             // same way up.
-            _rawCamera.uvRect = new Rect((verticallyMirrored ? 1 : 0), (_isBack ? 0 : 1), (verticallyMirrored ? -1 : 1), (float)(_isBack ? 1 : -1));
+            _rawCamera.uvRect = new Rect((verticallyMirrored ? 1 : 0), (_isBack ? 0 : 1), (verticallyMirrored ? -1 : 1), (_isBack ? 1 : -1));
 
             Rect parentRect = _rawRegion.rectTransform.ParentRect().rect;
             // When rotated by 90° the width and height swap, and the smaller scale fits the whole
             // feed inside the parent.
-            float scaleX = parentRect.width / (float)((rotationAngle % 180 == 0) ? _webCamTexture.width : _webCamTexture.height);
-            float scaleY = parentRect.height / (float)((rotationAngle % 180 == 0) ? _webCamTexture.height : _webCamTexture.width);
+            float scaleX = parentRect.width / ((rotationAngle % 180 == 0) ? _webCamTexture.width : _webCamTexture.height);
+            float scaleY = parentRect.height / ((rotationAngle % 180 == 0) ? _webCamTexture.height : _webCamTexture.width);
             _rawCamera.rectTransform.localScale = Vector3.one * Mathf.Min(scaleX, scaleY);
         }
 

@@ -38,8 +38,7 @@ namespace com.selsatix.train
 
 		public static bool VerifyLogin()
 		{
-			bool hasUser = UserPrefs.HasUser();
-			if (hasUser)
+			if (UserPrefs.HasUser())
 			{
 				return true;
 			}
@@ -63,14 +62,14 @@ namespace com.selsatix.train
 		{
 			Texture2D texture = new Texture2D(targetWidth, targetHeight, source.format, false);
 
-			float incX = 1.0f / (float) targetWidth;
-			float incY = 1.0f / (float) targetHeight;
+			float incX = 1.0f / targetWidth;
+			float incY = 1.0f / targetHeight;
 
 			for (int i = 0; i < texture.height; ++i)
 			{
 				for (int j = 0; j < texture.width; ++j)
 				{
-					Color newColor = source.GetPixelBilinear(incX * ((float) j), incY * ((float) i));
+					Color newColor = source.GetPixelBilinear(incX * j, incY * i);
 					texture.SetPixel(j, i, newColor);
 				}
 			}

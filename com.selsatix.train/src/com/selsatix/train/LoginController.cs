@@ -197,7 +197,7 @@ namespace com.selsatix.train
                 {
                     // The window sets its static Instance in its own Awake, which runs during
                     // Instantiate, so the next line can use it at once.
-                    Instantiate<GameObject>(loginWindowPrefab, GameObject.Find("Canvas").transform);
+                    Instantiate(loginWindowPrefab, GameObject.Find("Canvas").transform);
                 }
                 LoginWindow.Instance.ShowOrHide(true);
             }

@@ -259,14 +259,12 @@ namespace com.selsatix.train
 
             public override string NativeMode()
             {
-                var ret = _unityActivity.Call<string>("nativeMode");
-                return ret;
+                return _unityActivity.Call<string>("nativeMode");
             }
 
             public override string DeviceCode()
             {
-                var ret = _unityActivity.Call<string>("getUUID");
-                return ret;
+                return _unityActivity.Call<string>("getUUID");
             }
 
             public override void ShowWebUI()
@@ -321,50 +319,42 @@ namespace com.selsatix.train
 
             public string GetImei()
             {
-                var ret = _unityActivity.Call<string>("getImei");
-                return ret;
+                return _unityActivity.Call<string>("getImei");
             }
 
             public override string GetChannelId()
             {
-                var ret = _unityActivity.Call<string>("getChannelId");
-                return ret;
+                return _unityActivity.Call<string>("getChannelId");
             }
 
             public string GetAndroidId()
             {
-                var ret = _unityActivity.Call<string>("getAndroidId");
-                return ret;
+                return _unityActivity.Call<string>("getAndroidId");
             }
 
             public string GetIPAddress()
             {
-                var ret = _unityActivity.Call<string>("getIPAddress");
-                return ret;
+                return _unityActivity.Call<string>("getIPAddress");
             }
 
             public string GetMacAddress()
             {
-                var ret = _unityActivity.Call<string>("getMacAddress");
-                return ret;
+                return _unityActivity.Call<string>("getMacAddress");
             }
 
             public string GetUA()
             {
-                var ret = _unityActivity.Call<string>("getUA");
-                return ret;
+                return _unityActivity.Call<string>("getUA");
             }
 
             public string GetOaid()
             {
-                var ret = _unityActivity.Call<string>("getOaid");
-                return ret;
+                return _unityActivity.Call<string>("getOaid");
             }
 
             public string GetGeo()
             {
-                var ret = _unityActivity.Call<string>("getGeo");
-                return ret;
+                return _unityActivity.Call<string>("getGeo");
             }
 
             public override void OnUmengSignIn(string uid)
@@ -463,20 +453,17 @@ namespace com.selsatix.train
             /// </summary>
             bool CheckAppInstalled(string pkgName)
             {
-                var ret = _unityActivity.Call<bool>("checkAppInstalled", pkgName);
-                return ret;
+                return _unityActivity.Call<bool>("checkAppInstalled", pkgName);
             }
 
             bool OpenApp(string pkgName)
             {
-                var ret = _unityActivity.Call<bool>("openApp", pkgName);
-                return ret;
+                return _unityActivity.Call<bool>("openApp", pkgName);
             }
 
             bool LaunchAppMarket(string marketPkgName, string deepLink)
             {
-                var ret = _unityActivity.Call<bool>("launchAppMarket", marketPkgName, deepLink);
-                return ret;
+                return _unityActivity.Call<bool>("launchAppMarket", marketPkgName, deepLink);
             }
         }
         #endregion
@@ -575,16 +562,12 @@ namespace com.selsatix.train
 
             public override void AlicomLogin()
             {
-                var debugStr=$"{GetType().FullName}======AlicomLogin";
-                
-                Debug.Log(debugStr);
+                Debug.Log($"{GetType().FullName}======AlicomLogin");
             }
 
             public override void ShanyanLogin()
             {
-                var debugStr=$"{GetType().FullName}======ShanyanLogin";
-                
-                Debug.Log(debugStr);
+                Debug.Log($"{GetType().FullName}======ShanyanLogin");
             }
 
             public override void WeChatPay(string orderInfo)

@@ -272,8 +272,7 @@ namespace com.selsatix.train
         /// </summary>
         private float CalcProgress()
         {
-            var x = Mathf.Clamp(((_rectTransform.anchoredPosition.x + Space) / Space), 0, 1);
-            return x;
+            return Mathf.Clamp(((_rectTransform.anchoredPosition.x + Space) / Space), 0, 1);
         }
 
         public void OnPointerClick(PointerEventData eventData)

@@ -112,8 +112,7 @@ namespace com.selsatix.phonics.DataBase
 
         private string allChapterComplete(string classId, string uid)
         {
-            var aRet = dbUtil.allChapterComplete(classId, uid);
-            if (!aRet)
+            if (!dbUtil.allChapterComplete(classId, uid))
             {
                 return "0";
             }
