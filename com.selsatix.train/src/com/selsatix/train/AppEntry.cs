@@ -155,10 +155,10 @@ namespace com.selsatix.train
                                 LessonPrefs.SetVersion("common", "", commonVersion);
                             });
                     }
-                    else if (fileName.StartsWith("l00ne001" + "_v"))
+                    else if (fileName.StartsWith(FirstLesson + "_v"))
                     {
                         var lessonVersion = int.Parse(fileName.Remove(0, 10));
-                        yield return UnzipFile(file, Application.persistentDataPath + "/lessons/l00ne001",
+                        yield return UnzipFile(file, Application.persistentDataPath + "/lessons/" + FirstLesson,
                             err =>
                             {
                                 if (err != null)

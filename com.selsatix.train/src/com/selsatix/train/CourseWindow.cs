@@ -86,7 +86,7 @@ namespace com.selsatix.train
                 _txtTitles[i].text = processInfo.className;
 
                 // upTime is milliseconds since 1970-01-01 UTC, shown as the local date.
-                var dt = (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc) + TimeSpan.FromMilliseconds(processInfo.upTime)).ToLocalTime();
+                var dt = (DateTime.UnixEpoch + TimeSpan.FromMilliseconds(processInfo.upTime)).ToLocalTime();
                 _txtTimes[i].text = string.Format("截止：{0}-{1}-{2}\r\n累计学习时长：{3}天", dt.Year, dt.Month, dt.Day, processInfo.day);
 
                 var builder = new StringBuilder();

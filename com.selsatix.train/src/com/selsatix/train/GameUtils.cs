@@ -13,13 +13,13 @@ namespace com.selsatix.train
 		{
 			DateTime dt = DateTime.Now;
 			dt = dt.ToUniversalTime();
-			return (dt.Ticks - 621355968000000000) / 10000;
+			return (dt.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
 		}
 
 		//当前时间戳 毫秒
 		public static long TimeStamp(DateTime dateTime)
 		{
-			return (dateTime.Ticks - 621355968000000000) / 10000;
+			return (dateTime.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond;
 		}
 
 		#region 屏幕翻转相关

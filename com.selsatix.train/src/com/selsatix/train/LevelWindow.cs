@@ -72,7 +72,7 @@ namespace com.selsatix.train
                 // timestamp, as HttpUtils.HttpInterval judges it.
                 if (!HttpUtils.HttpInterval(_lastTimeStamp, 60)) return;
 
-                HttpUtils.GetLevelInfo(this, 308, (err, response) =>
+                HttpUtils.GetLevelInfo(this, (int)LessonType.Zh, (err, response) =>
                  {
                      if (response == null)
                      {

@@ -229,7 +229,7 @@ namespace com.selsatix.train
             {
                 return;
             }
-            HttpUtils.GetPayments(this, 308, delegate(string err, PaymentsResponse response)
+            HttpUtils.GetPayments(this, (int)LessonType.Zh, delegate(string err, PaymentsResponse response)
             {
                 if (!Externs.IsEmpty(err) || response?.info == null)
                 {

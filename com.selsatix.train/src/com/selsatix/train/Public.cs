@@ -261,7 +261,7 @@ namespace com.selsatix.train {
         public DateTime CalcBirthday(ref long timeSince1970)
         {
             // The epoch is midnight UTC. For example, 86400000 ms gives 1970-01-02 00:00 UTC.
-            var startTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var startTime = DateTime.UnixEpoch;
             DateTime birthday;
             if (timeSince1970 > 0)
             {

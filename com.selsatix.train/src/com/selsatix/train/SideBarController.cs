@@ -21,8 +21,7 @@ namespace com.selsatix.train
         public GameObject syncWindowPrefab;
 
         /// <summary>
-        /// Panel travel distance in canvas units. The drag clamp in OnDrag uses the literal -1030,
-        /// so both must change together.
+        /// Panel travel distance in canvas units; the drag in OnDrag is clamped to it as well.
         /// </summary>
         private const float Space = 1030;
 
@@ -247,7 +246,7 @@ namespace com.selsatix.train
         {
             var distance = _rectTransform.ParentRect().ScreenToLocal(eventData.position).x - _startX;
             // Keeps the panel between fully closed and fully open.
-            var x = Mathf.Clamp((_originX + distance), -1030, 0);
+            var x = Mathf.Clamp((_originX + distance), -Space, 0);
             _rectTransform.anchoredPosition = new Vector2(x, 0);
         }
 
