@@ -1,4 +1,4 @@
-// Main-screen jobs (J8-J16, J19-J21) through the scenes as the player wires them (AppHarness).
+// Main-screen jobs through the scenes as the player wires them (AppHarness).
 using System.IO;
 using com.selsatix.phonics.DataBase;
 using com.selsatix.starter;
@@ -44,7 +44,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_TilesShowStatesPromptDeleteAndDownload()
+        public void TilesShowStatesPromptDeleteAndDownload()
         {
             using var app = SignedIn("13911110081");
             var s = app.Screen();
@@ -52,7 +52,7 @@ namespace Tests
             Assert.DoesNotContain(Tiles + "/Icon/ImgCover ", s);
             Assert.Contains(Tiles + "#2/Icon/ImgCover/ImgLock", s);
 
-            // J20: the locked and the unpaid tile each play their clip with their prompt.
+            // The locked and the unpaid tile each play their clip with their prompt.
             Assert.Contains(" sound(lockedZh)", Tap(app, Tiles + "#2"));
             Assert.Contains(Dialog + "Content/TxtInfo  \"每天只解锁一节课哦！\"", app.Screen());
             app.Do("click " + Dialog + "Btns/BtnConfirm");
@@ -83,7 +83,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_MissingCommonIsDownloadedOnEnteringMain()
+        public void MissingCommonIsDownloadedOnEnteringMain()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_J11_LessonFromTileStoresUploadsAndReturns()
+        public void LessonFromTileStoresUploadsAndReturns()
         {
             const string phone = "13911110101";
             string uid;
@@ -150,7 +150,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_LevelPickerListsServerLevelsAndAsksVisitorsToSignIn()
+        public void LevelPickerListsServerLevelsAndAsksVisitorsToSignIn()
         {
             using (var app = SignedIn("13911110121"))
             {
@@ -179,7 +179,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_SideBarOpensDragsAndClosesOnTheCover()
+        public void SideBarOpensDragsAndClosesOnTheCover()
         {
             using var app = SignedIn("13911110131");
             app.Do("click Canvas/Main/Top/BtnHead");
@@ -195,7 +195,7 @@ namespace Tests
             Assert.Contains("Canvas/SideBar  {SideBarController @-1030,0}", app.Screen());
             Assert.DoesNotContain("Canvas/SideBar/RawCover", app.Screen());
 
-            // J21: the side bar's agreement entry shows the agreement with confirm only.
+            // The side bar's agreement entry shows the agreement with confirm only.
             app.Do("click Canvas/Main/Top/BtnHead");
             app.Do("click Canvas/SideBar/Bottom/UserAgreement");
             Assert.Contains("Public/UserAgreement/UserAgreementBg/Btns/BtnConfirm  button", app.Screen());
@@ -203,7 +203,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_ProfileFiltersNickAndSavesSexAndBirthday()
+        public void ProfileFiltersNickAndSavesSexAndBirthdayEastOfUtc()
         {
             // East of UTC, a new user's profile is confirmed with today as the birthday.
             System.Environment.SetEnvironmentVariable("TZ", "Asia/Shanghai");
@@ -263,7 +263,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_CameraPhotoIsUploadedAsTheHead()
+        public void CameraPhotoIsUploadedAsTheHead()
         {
             const string Head = "Canvas/UserDataWindow(Clone)/Scroll View/Viewport/Content/ImgBlank/BtnHead";
             using var app = new AppHarness(platform: RuntimePlatform.Android);
@@ -300,7 +300,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_CourseWindowShowsTheServersStudyProcess()
+        public void CourseWindowShowsTheServersStudyProcess()
         {
             using var app = SignedIn("13911110161");
             string uid = UserPrefs.UserId;
@@ -323,7 +323,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_WebPagesPassTheirMessages()
+        public void WebPagesPassTheirMessages()
         {
             using var app = SignedIn("13911110191");
             app.Do("click Canvas/Main/Mid/BtnIntro");
@@ -366,7 +366,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_SingSoundMessagesReachThePlatform()
+        public void SingSoundMessagesReachThePlatform()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -380,7 +380,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_IntroAndCoinWindows()
+        public void IntroAndCoinWindows()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");

@@ -40,7 +40,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_SplashUnzipsOncePerBuildThenShowsLoginOrMain()
+        public void SplashUnzipsOncePerBuildThenShowsLoginOrMain()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_ConsentDialogDrivesTheToggleAndItsLinksOpenTheWebView()
+        public void ConsentDialogDrivesTheToggleAndItsLinksOpenTheWebView()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -105,7 +105,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_SmsLoginChecksPhoneCodeAndConsentThenSyncsProgress()
+        public void SmsLoginChecksPhoneCodeAndConsentThenSyncsProgress()
         {
             const string phone = "13912340003";
             string uid;
@@ -175,7 +175,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_OneKeyLoginAsksTheNativeSideAndTakesItsReply()
+        public void OneKeyLoginAsksTheNativeSideAndTakesItsReply()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -197,7 +197,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_J6_VisitorGoesThroughTheLoadingBarToTheBundledTiles()
+        public void VisitorGoesThroughTheLoadingBarToTheBundledTiles()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
@@ -222,7 +222,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_MainScreenShowsUserTilesRefreshesAndOffersTheUpdate()
+        public void MainScreenShowsUserTilesRefreshesAndOffersTheUpdate()
         {
             Environment.SetEnvironmentVariable("UNITY_VERSION", "1.0.-1"); // older than the server's app version 0
             try
@@ -270,7 +270,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_AccountShowsThePhoneTheDeletePageAndLogsOut()
+        public void AccountShowsThePhoneTheDeletePageAndLogsOut()
         {
             using var app = OnMain("13912340017");
             app.Do("click Canvas/Main/Top/BtnHead");
@@ -288,7 +288,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_SyncWindowUploadsWhatIsPending()
+        public void SyncWindowUploadsWhatIsPending()
         {
             using var app = OnMain("13912340018");
             app.Do("click Canvas/Main/Top/BtnHead");
@@ -315,7 +315,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_ATokenTheServerDidNotIssueLogsTheUserOut()
+        public void ATokenTheServerDidNotIssueLogsTheUserOut()
         {
             using var app = new AppHarness();
             app.SignIn("13912340023");
@@ -365,7 +365,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J24_FpsLabelOutsideReleaseMode()
+        public void FpsLabelOutsideReleaseMode()
         {
             using var app = new AppHarness();
             app.WaitFor("{LoginController}");
