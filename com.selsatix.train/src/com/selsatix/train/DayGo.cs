@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using com.selsatix.starter;
-using AppClassInfoResponse = com.selsatix.train.Data.AppClassInfoResponse;
 using DG.Tweening;
 using Random = UnityEngine.Random;
 using com.selsatix.phonics.DataBase;

@@ -195,30 +195,30 @@ namespace com.selsatix.train
             spine.rectTransform.pivot = new Vector2(-x / width, -y / height);
         }
 
-        public static void LimitEmoji(this InputField intInputField)
+        public static void LimitEmoji(this InputField inputField)
         {
-            intInputField.onValueChanged.AddListener(text =>
+            inputField.onValueChanged.AddListener(text =>
             {
                 text = Regex.Replace(text, @"\p{Cs}", "");
-                intInputField.text = text;
+                inputField.text = text;
             });
         }
 
-        public static void LimitChinese(this InputField intInputField)
+        public static void LimitChinese(this InputField inputField)
         {
-            intInputField.onValueChanged.AddListener(text =>
+            inputField.onValueChanged.AddListener(text =>
             {
                 text = Regex.Replace(text, @"[\u4e00-\u9fa5]", "");
-                intInputField.text = text;
+                inputField.text = text;
             });
         }
 
-        public static void LimitSymbol(this InputField intInputField)
+        public static void LimitSymbol(this InputField inputField)
         {
-            intInputField.onValueChanged.AddListener(text =>
+            inputField.onValueChanged.AddListener(text =>
             {
                 text = Regex.Replace(text, @"[^\w!-~]", "");
-                intInputField.text = text;
+                inputField.text = text;
             });
         }
 

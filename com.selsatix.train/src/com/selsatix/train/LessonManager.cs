@@ -29,7 +29,7 @@ namespace com.selsatix.train
 
 			int i;
 			DayGo dayGo;
-			AppClassInfoResponse.Day dayList;
+			AppClassInfoResponse.Day dayInfo;
 			for (i = 0; i < _levelInfo.dayList.Length; i++)
 			{
 				if (i < _dayGoes.Count)
@@ -43,10 +43,10 @@ namespace com.selsatix.train
 					_dayGoes.Add(dayGo);
 				}
 
-				dayList = _levelInfo.dayList[i];
-				dayList.levelNum = _levelInfo.levelNum;
-				dayList.week = 1;
-				dayGo.RefreshDay(dayList);
+				dayInfo = _levelInfo.dayList[i];
+				dayInfo.levelNum = _levelInfo.levelNum;
+				dayInfo.week = 1;
+				dayGo.RefreshDay(dayInfo);
 			}
 
 			int idx = _levelInfo.dayList.Length;

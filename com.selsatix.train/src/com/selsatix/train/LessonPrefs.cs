@@ -1,4 +1,3 @@
-using com.selsatix.train.Data;
 using LitJson;
 using System.Collections.Generic;
 using UnityEngine;
